@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Data.Entity;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity.Infrastructure;
 
 namespace CloudRecorderClient
