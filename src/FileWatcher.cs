@@ -74,7 +74,9 @@ namespace CloudRecorderClient
             watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
             watcher.Filter = "*.wav";
             // Events are raised on the form's thread, so the Sleep calls in the handlers and
-            // ProcessNewFile block the UI.
+            // ProcessNewFile block the UI. Mono delivers them only through a created handle, which a
+            // form that was never shown does not have yet.
+            var handle = form.Handle;
             watcher.SynchronizingObject = form;
             watcher.Changed += new FileSystemEventHandler(watcher_Changed);
             watcher.Created += new FileSystemEventHandler(watcher_Changed);
