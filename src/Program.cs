@@ -133,6 +133,9 @@ namespace CloudRecorderClient
 
             BatchThread batchThread = new BatchThread();
             BatchThread = new Thread(batchThread.Start);
+            // Mono can swallow the abort that Exit sends during an upload; the thread must not keep
+            // the process alive.
+            BatchThread.IsBackground = true;
             BatchThread.Start();
 
             // When the Initialized setting is false, the window is shown and the watcher is not
