@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 
 namespace UploadServer
 {
@@ -56,22 +57,33 @@ namespace UploadServer
             while (true)
             {
                 var context = listener.GetContext();
-                string call = context.Request.Url.AbsolutePath.Trim('/');
-                string reply;
-                try
+                // A client that stops halfway through a request holds up only its own thread.
+                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+            }
+        }
+
+        static void Handle(HttpListenerContext context)
+        {
+            string call = context.Request.Url.AbsolutePath.Trim('/');
+            string reply = "{\"result\":false}";
+            try
+            {
+                var form = ReadForm(context.Request);
+                lock (uploads)
                 {
-                    reply = Serve(call, ReadForm(context.Request));
-                }
-                catch (Exception ex)
-                {
-                    reply = "{\"result\":false}";
-                    Console.WriteLine("{0}: {1}", call, ex.Message);
+                    reply = Serve(call, form);
                 }
                 Console.WriteLine("{0} -> {1}", call, reply);
                 var body = Encoding.UTF8.GetBytes(reply);
                 context.Response.ContentType = "application/json";
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
+            }
+            catch (Exception ex)
+            {
+                // A malformed request, or a client that went away.
+                Console.WriteLine("{0} -> {1} ({2})", call, reply, ex.Message);
+                context.Response.Abort();
             }
         }
 
