@@ -12,13 +12,10 @@ namespace CloudRecorderClient.Tests
         static MainWindow Watch(string folder)
         {
             Helpers.UseNewDatabase();
-            Settings.Default.Initialized = true;
-            Settings.Default.TargetFolderPath = folder;
             Settings.Default.WaitTimer = 0;
-            Program.Watcher = new FileWatcher();
-            Program.mainWindow = new MainWindow();
-            Helpers.Call(Program.mainWindow, "startWatcherMenu_Click", null, EventArgs.Empty);
-            return Program.mainWindow;
+            var window = Helpers.NewMainWindow(folder);
+            Helpers.Call(window, "startWatcherMenu_Click", null, EventArgs.Empty);
+            return window;
         }
 
         static string[] Queued(int seconds)

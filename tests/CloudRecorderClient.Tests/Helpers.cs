@@ -73,6 +73,20 @@ namespace CloudRecorderClient.Tests
             return path;
         }
 
+        /// <summary>
+        /// The settings window of a set-up program for the folder, with its watcher, as Main makes them.
+        /// </summary>
+        public static MainWindow NewMainWindow(string folder)
+        {
+            Settings.Default.Initialized = true;
+            Settings.Default.TargetFolderPath = folder;
+            Settings.Default.UserID = "taro";
+            Settings.Default.Password = "secret";
+            Program.Watcher = new FileWatcher();
+            Program.mainWindow = new MainWindow();
+            return Program.mainWindow;
+        }
+
         public static ConvertQueueEntry AddEntry(ConvertQueueEntry entry)
         {
             using (var db = new ConvertQueueManager())

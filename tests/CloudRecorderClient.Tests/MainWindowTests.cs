@@ -8,17 +8,6 @@ namespace CloudRecorderClient.Tests
 {
     public class MainWindowTests
     {
-        static MainWindow NewWindow(string folder)
-        {
-            Settings.Default.Initialized = true;
-            Settings.Default.TargetFolderPath = folder;
-            Settings.Default.UserID = "taro";
-            Settings.Default.Password = "secret";
-            Program.Watcher = new FileWatcher();
-            Program.mainWindow = new MainWindow();
-            return Program.mainWindow;
-        }
-
         static string ClickOk(MainWindow window)
         {
             var answer = Helpers.AnswerMessageBox("OK", 3);
@@ -30,7 +19,7 @@ namespace CloudRecorderClient.Tests
         public void OkChecksEachFieldThenSavesStartsWatchingAndHides()
         {
             var folder = Helpers.NewFolder();
-            var window = NewWindow(folder);
+            var window = Helpers.NewMainWindow(folder);
             window.Show();
             var folderBox = Helpers.Field<TextBox>(window, "targetFolderTextBox");
             var userBox = Helpers.Field<TextBox>(window, "userIdTextBox");
@@ -62,7 +51,7 @@ namespace CloudRecorderClient.Tests
         [Fact]
         public void ClosingSavesAndHidesAndBatchBoxEnablesTheTimeFields()
         {
-            var window = NewWindow(Helpers.NewFolder());
+            var window = Helpers.NewMainWindow(Helpers.NewFolder());
             window.Show();
             var batchBox = Helpers.Field<CheckBox>(window, "batchModeCheckBox");
             var startHour = Helpers.Field<NumericUpDown>(window, "batchStartHourNumericUpDown");
@@ -86,7 +75,7 @@ namespace CloudRecorderClient.Tests
         [Fact]
         public void ExitHidesTheIconAndStopsBatchThreadAndWatcher()
         {
-            var window = NewWindow(Helpers.NewFolder());
+            var window = Helpers.NewMainWindow(Helpers.NewFolder());
             window.StartWatcher();
             Program.BatchThread = new Thread(() => Thread.Sleep(Timeout.Infinite));
             Program.BatchThread.Start();
