@@ -87,6 +87,8 @@ namespace CloudRecorderClient
             Program.mainWindow.ShowBalloonMessage("監視開始", "監視を開始しました。");
 
             fileSizeCheckTimer = new System.Timers.Timer();
+            // Ticks on the form's thread too, so ProcessNewFile and its warning run there.
+            fileSizeCheckTimer.SynchronizingObject = form;
             fileSizeCheckTimer.Elapsed += new ElapsedEventHandler(timer_tick);
             // The timer starts disabled and runs only after a file is created.
             fileSizeCheckTimer.Interval = 1000;
