@@ -5,7 +5,7 @@ namespace CloudRecorderClient
 {
     public class BandwidthManager
     {
-        private int uploadedDataSize;
+        private long uploadedDataSize;
         private DateTime beginAt;
         private DateTime endAt;
 

@@ -76,47 +76,48 @@ namespace CloudRecorderClient
 
                 while (true)
                 {
-                    // 5秒間隔で処理、60秒間隔で容量取得
-                    Thread.Sleep(5000);
-                    // Each loop sleeps 5 seconds, so 12 passes give about one quota refresh per
-                    // minute.
-                    quotaTimer++;
-                    if (quotaTimer % 12 == 0)
-                    {
-                        GetQuota();
-                        quotaTimer = 0;
-                    }
-
-                    // 時間範囲判定
-                    if (Settings.Default.IsBatchMode)
-                    {
-                        if (IsBatchTime())
-                        {
-                            Program.LogInfo(string.Format("バッチモードOn 開始時間 {0:D2}:{1:D2} - 終了時間{2:D2}:{3:D2} 条件時間内", StartHour, StartMinute, EndHour, EndMinute));
-                        }
-                        else
-                        {
-                            // batchDiscarded limits the "outside window" log to one line per
-                            // stretch outside the window, not one line every 5 seconds.
-                            if(!batchDiscarded)
-                            {
-                                Program.LogInfo(string.Format("バッチモードOn 開始時間 {0:D2}:{1:D2} - 終了時間{2:D2}:{3:D2} 条件時間外", StartHour, StartMinute, EndHour, EndMinute));
-                                batchDiscarded = true;
-                            }
-                            // Outside the window the loop skips queue work, but the quota refresh
-                            // above still runs.
-                            continue;
-                        }
-                    }
-                    // The flag is reset on every pass that does queue work, so the next time
-                    // outside the window is logged again.
-                    batchDiscarded = false;
-
-                    // A new context each pass means entries are re-read from the database, and
-                    // status changes made elsewhere are seen on the next pass.
-                    var context = new ConvertQueueManager();
+                    ConvertQueueManager context = null;
                     try
                     {
+                        // 5秒間隔で処理、60秒間隔で容量取得
+                        Thread.Sleep(5000);
+                        // Each loop sleeps 5 seconds, so 12 passes give about one quota refresh per
+                        // minute.
+                        quotaTimer++;
+                        if (quotaTimer % 12 == 0)
+                        {
+                            GetQuota();
+                            quotaTimer = 0;
+                        }
+
+                        // 時間範囲判定
+                        if (Settings.Default.IsBatchMode)
+                        {
+                            if (IsBatchTime())
+                            {
+                                Program.LogInfo(string.Format("バッチモードOn 開始時間 {0:D2}:{1:D2} - 終了時間{2:D2}:{3:D2} 条件時間内", StartHour, StartMinute, EndHour, EndMinute));
+                            }
+                            else
+                            {
+                                // batchDiscarded limits the "outside window" log to one line per
+                                // stretch outside the window, not one line every 5 seconds.
+                                if(!batchDiscarded)
+                                {
+                                    Program.LogInfo(string.Format("バッチモードOn 開始時間 {0:D2}:{1:D2} - 終了時間{2:D2}:{3:D2} 条件時間外", StartHour, StartMinute, EndHour, EndMinute));
+                                    batchDiscarded = true;
+                                }
+                                // Outside the window the loop skips queue work, but the quota refresh
+                                // above still runs.
+                                continue;
+                            }
+                        }
+                        // The flag is reset on every pass that does queue work, so the next time
+                        // outside the window is logged again.
+                        batchDiscarded = false;
+
+                        // A new context each pass means entries are re-read from the database, and
+                        // status changes made elsewhere are seen on the next pass.
+                        context = new ConvertQueueManager();
                         var unprocessed = context.ConvertQueueEntries.Where(q => q.StatusValue == (int)ConvertQueueStatusEnum.Found);
                         if (unprocessed.Any())
                         {
@@ -151,6 +152,11 @@ namespace CloudRecorderClient
                             }
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        // A failed pass is logged and the loop goes on with the next one.
+                        Program.LogError(ex.StackTrace);
+                    }
                     finally
                     {
                         if (context != null) { context.Dispose(); }
@@ -159,7 +165,7 @@ namespace CloudRecorderClient
             }
             catch (Exception ex)
             {
-                // Any exception escaping a pass ends the loop for good; only the stack trace is
+                // Only a failure before the first pass ends the thread; only the stack trace is
                 // logged.
                 Program.LogError(ex.StackTrace);
             }
@@ -195,6 +201,7 @@ namespace CloudRecorderClient
         /// <returns>処理成功時true, 失敗はfalse</returns>
         private static bool ConvertAndUpload(ConvertQueueEntry entry, RecordFileMetaInfo metainfo, ConvertQueueManager context)
         {
+            List<string> tmpFiles = new List<string>();
             try
             {
                 Program.LogInfo("処理開始 : " + metainfo.WaveFilepath);
@@ -259,7 +266,6 @@ namespace CloudRecorderClient
                 context.SaveChanges();
 
                 // ファイルアップロード
-                List<string> tmpFiles = new List<string>();
                 byte[] fileData = File.ReadAllBytes(oggFilePath);
                 int _chankSize = Settings.Default.ChankSize;
                 string _localCacheFolder = Application.LocalUserAppDataPath;
@@ -296,11 +302,6 @@ namespace CloudRecorderClient
                     // Subtracting the full chunk size can take remaining below zero on the last
                     // chunk, which still ends the loop.
                     remaining -= _chankSize;
-                }
-                // Temporary chunk files are deleted whether or not every chunk was uploaded.
-                foreach (string item in tmpFiles)
-                {
-                    File.Delete(item);
                 }
                 if (!uploadSuccess) { return false; }
 
@@ -351,6 +352,11 @@ namespace CloudRecorderClient
             }
             finally
             {
+                // Temporary chunk files are deleted whether or not every chunk was uploaded.
+                foreach (string item in tmpFiles)
+                {
+                    File.Delete(item);
+                }
                 // This runs on every exit, including early returns, so a status set just before
                 // return false (such as ErrorConvert) is saved.
                 context.SaveChanges();

@@ -15,7 +15,7 @@ namespace CloudRecorderClient.Tests
         }
 
         [Fact]
-        public void BatchPassMarksVanishedFileThenConvertsUploadsAndDeletesPerMode()
+        public void BatchPassMarksVanishedFileThenConvertsUploadsAndDeletesPerModeAndFailedEncodingRetries()
         {
             var storage = Helpers.StartService();
             Helpers.UseNewDatabase();
@@ -27,6 +27,9 @@ namespace CloudRecorderClient.Tests
             var vanished = Helpers.AddEntry(new ConvertQueueEntry { FilePath = Path.Combine(folder, "rec_2020-01-01-00-00-00-a-b-c-d.wav") });
             var wav = Helpers.WriteWave(Path.Combine(folder, "rec_2020-01-01-00-00-01-a-b-c-d.wav"), 3);
             var first = Helpers.AddEntry(new ConvertQueueEntry { FilePath = wav });
+            // oggenc refuses the bitrate of 64 for a wave of 8000 samples a second.
+            var narrowWav = Helpers.WriteWave(Path.Combine(folder, "rec_2020-01-01-00-00-03-a-b-c-d.wav"), 1, 8000);
+            var narrow = Helpers.AddEntry(new ConvertQueueEntry { FilePath = narrowWav });
 
             Helpers.WithBatchThread(() =>
             {
@@ -46,11 +49,15 @@ namespace CloudRecorderClient.Tests
                 Assert.True(Helpers.WaitFor(second.Id, ConvertQueueStatusEnum.Completed, 60));
                 Assert.True(File.Exists(wav));
                 Assert.False(File.Exists(Path.ChangeExtension(wav, ".ogg")));
+
+                Assert.Equal(ConvertQueueStatusEnum.MaxRetried, Helpers.Reload(narrow.Id).Status);
+                Assert.True(File.Exists(narrowWav));
+                Assert.False(File.Exists(Path.Combine(storage, Path.GetFileName(Path.ChangeExtension(narrowWav, ".ogg")))));
             });
         }
 
         [Fact]
-        public void NothingRunsOutsideTheBatchWindowAndRefusedUploadEndsMaxRetried()
+        public void NothingRunsOutsideTheBatchWindowRefusedUploadEndsMaxRetriedAndFailedPassIsNotTheLast()
         {
             Helpers.StartService();
             Helpers.UseNewDatabase();
@@ -71,6 +78,17 @@ namespace CloudRecorderClient.Tests
                 Settings.Default.IsBatchMode = false;
                 Assert.True(Helpers.WaitFor(entry.Id, ConvertQueueStatusEnum.MaxRetried, 40));
                 Assert.Equal(3, Helpers.Reload(entry.Id).RetryTime);
+
+                // Every save fails during a pass, then works again.
+                Settings.Default.Password = "secret";
+                using (var db = new ConvertQueueManager())
+                {
+                    db.Database.ExecuteSqlCommand("CREATE TRIGGER fail BEFORE UPDATE ON ConvertQueueEntries BEGIN SELECT RAISE(ABORT, 'failed'); END");
+                    entry = Helpers.AddEntry(new ConvertQueueEntry { FilePath = wav });
+                    Thread.Sleep(7000);
+                    db.Database.ExecuteSqlCommand("DROP TRIGGER fail");
+                }
+                Assert.True(Helpers.WaitFor(entry.Id, ConvertQueueStatusEnum.Completed, 30));
             });
         }
 

@@ -47,11 +47,11 @@ namespace CloudRecorderClient.Tests
         }
 
         /// <summary>
-        /// A 16-bit mono PCM wave file of 16000 samples a second, of noise.
+        /// A 16-bit mono PCM wave file of 16000 samples a second, or the rate given, of noise.
         /// </summary>
-        public static string WriteWave(string path, int seconds)
+        public static string WriteWave(string path, int seconds, int rate = 16000)
         {
-            const int byteRate = 32000;
+            int byteRate = rate * 2;
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 writer.Write("RIFF".ToCharArray());
@@ -60,7 +60,7 @@ namespace CloudRecorderClient.Tests
                 writer.Write(16);
                 writer.Write((short)1);
                 writer.Write((short)1);
-                writer.Write(16000);
+                writer.Write(rate);
                 writer.Write(byteRate);
                 writer.Write((short)2);
                 writer.Write((short)16);
