@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using CloudRecorderClient.Properties;
@@ -46,19 +48,17 @@ namespace CloudRecorderClient
     {
         FileSystemWatcher watcher;
         System.Timers.Timer fileSizeCheckTimer;
-        string filePath;
-        long fileSize;
+        // Each file being checked, with its size at the last check.
+        Dictionary<string, long> fileSizes = new Dictionary<string, long>();
 
         /// <summary>
         /// 監視開始
         /// </summary>
         public void StartWatching(Form form)
         {
-            // A second call while watching is ignored. If the folder is missing, watcher stays set
-            // and later calls also return here until StopWatching clears it.
+            // A second call while watching is ignored. If the folder is missing, watcher stays
+            // unset, so a later call tries again.
             if (watcher != null) { return; }
-
-            watcher = new FileSystemWatcher();
 
             // 監視対象ディレクトリ確認
             var path = Settings.Default.TargetFolderPath;
@@ -69,6 +69,8 @@ namespace CloudRecorderClient
                     );
                 return;
             }
+
+            watcher = new FileSystemWatcher();
 
             watcher.Path = path;
             watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
@@ -121,15 +123,14 @@ namespace CloudRecorderClient
             switch (e.ChangeType)
             {
                 case WatcherChangeTypes.Created:
-                    // Only one path is tracked: a second file created while the first is still
-                    // being checked replaces it, and the first is never queued.
-                    filePath = e.FullPath;
+                    // Each new file is checked on its own, also while others are still being checked.
+                    var filePath = e.FullPath;
 
                     System.Threading.Thread.Sleep(100);
                     if (File.Exists(filePath))
                     {
                         var file = new FileInfo(filePath);
-                        fileSize = file.Length;
+                        fileSizes[filePath] = file.Length;
                         if (!fileSizeCheckTimer.Enabled)
                         {
                             fileSizeCheckTimer.Enabled = true;
@@ -147,16 +148,27 @@ namespace CloudRecorderClient
             // The timer is stopped during each check and restarted only while the size keeps
             // changing, so it works as a one-shot timer repeated every second.
             fileSizeCheckTimer.Enabled = false;
-            var file = new FileInfo(filePath);
-            // Recording is taken as finished when the size is the same as one second earlier.
-            if (fileSize == file.Length)
+            foreach (var filePath in fileSizes.Keys.ToList())
             {
-                ProcessNewFile(filePath);
-            }
-            else
-            {
-                fileSize = file.Length;
-                fileSizeCheckTimer.Enabled = true;
+                var file = new FileInfo(filePath);
+                long fileSize;
+                // A file deleted or renamed since the last check, or already taken by a check
+                // that ran during a warning below, is no longer followed.
+                if (!fileSizes.TryGetValue(filePath, out fileSize) || !file.Exists)
+                {
+                    fileSizes.Remove(filePath);
+                }
+                // Recording is taken as finished when the size is the same as one second earlier.
+                else if (fileSize == file.Length)
+                {
+                    fileSizes.Remove(filePath);
+                    ProcessNewFile(filePath);
+                }
+                else
+                {
+                    fileSizes[filePath] = file.Length;
+                    fileSizeCheckTimer.Enabled = true;
+                }
             }
         }
 

@@ -30,17 +30,18 @@ namespace CloudRecorderClient.Tests
         }
 
         [Fact]
-        public void NewRecordingIsQueuedAsFound()
+        public void NewRecordingsAreQueuedAsFoundAlsoWhenCreatedTogether()
         {
             var folder = Helpers.NewFolder();
             var window = Watch(folder);
             var path = Helpers.WriteWave(Path.Combine(folder, "rec_2024-02-29-13-05-09-taro-Yamada-0312345678-6510@116613.wav"), 3);
+            Helpers.WriteWave(Path.Combine(folder, "rec_2024-02-29-13-05-10-taro-Sato-0312345679-6510@116613.wav"), 3);
 
-            Assert.Single(Queued(10));
+            Assert.True(Helpers.PumpUntil(() => Queued().Length == 2, 10));
             window.PauseWatcher();
             using (var db = new ConvertQueueManager())
             {
-                var entry = db.ConvertQueueEntries.Single();
+                var entry = db.ConvertQueueEntries.Single(e => e.FilePath == path);
                 Assert.Equal(path, entry.FilePath);
                 Assert.Equal(ConvertQueueStatusEnum.Found, entry.Status);
                 Assert.Equal(new DateTime(2024, 2, 29, 13, 5, 9), entry.Recorded);
