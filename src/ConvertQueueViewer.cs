@@ -67,7 +67,8 @@ namespace CloudRecorderClient
             int firstDisplayedScrollingRowIndex = convertQueueDataGridView.FirstDisplayedScrollingRowIndex;
 
             DataGridView dgv = (DataGridView)sender;
-            if (dgv.Columns[e.ColumnIndex].Name == "ReUpload")
+            // A click on a header cell reports an index of -1.
+            if (e.ColumnIndex >= 0 && e.RowIndex >= 0 && dgv.Columns[e.ColumnIndex].Name == "ReUpload")
             {
                 // Grid rows map one to one onto ConvertQueueList, so the row index picks the
                 // clicked entry.

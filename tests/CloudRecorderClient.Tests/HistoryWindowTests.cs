@@ -68,6 +68,10 @@ namespace CloudRecorderClient.Tests
                 viewer.Show();
                 var grid = Helpers.Field<DataGridView>(viewer, "convertQueueDataGridView");
                 int reUpload = grid.Columns["ReUpload"].Index;
+                // A click on a header cell reports an index of -1 and changes nothing.
+                Helpers.Call(viewer, "convertQueueDataGridView_CellContentClick", grid, new DataGridViewCellEventArgs(reUpload, -1));
+                Helpers.Call(viewer, "convertQueueDataGridView_CellContentClick", grid, new DataGridViewCellEventArgs(-1, 1));
+                Assert.Equal(ConvertQueueStatusEnum.ErrorUploadTransfer, Helpers.Reload(failed.Id).Status);
 
                 Helpers.Call(viewer, "convertQueueDataGridView_CellContentClick", grid, new DataGridViewCellEventArgs(reUpload, 1));
                 var entry = Helpers.Reload(failed.Id);
