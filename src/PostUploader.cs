@@ -41,13 +41,18 @@ namespace CloudRecorderClient
                     "Content-Type: application/octet-stream\r\n" +
                     "Content-Transfer-Encoding: binary\r\n\r\n");
             }
+            else
+            {
+                // Without a file the text block ends with the closing boundary.
+                sb.Append("--" + boundary + "--\r\n");
+            }
             byte[] before = encoding.GetBytes(sb.ToString());
 
             string after = "\r\n--" + boundary + "--\r\n";
             byte[] bafter = encoding.GetBytes(after);
 
-            // ContentLength must match the bytes written exactly: the header text, plus the file
-            // and the closing boundary when a file is sent.
+            // ContentLength must match the bytes written exactly: the text block, plus the file
+            // and its closing boundary when a file is sent.
             int length = before.Length;
 
             FileStream fs = null;
@@ -60,23 +65,26 @@ namespace CloudRecorderClient
 
             request.ContentLength = length;
 
-            Stream stream = request.GetRequestStream();
-            stream.Write(before, 0, before.Length);
-
-            if (filePath != null)
+            using (fs)
+            using (Stream stream = request.GetRequestStream())
             {
-                byte[] buffer = new byte[4096];
-                int bytesRead = 0;
-                while ((bytesRead = fs.Read(buffer, 0, buffer.Length)) != 0)
+                stream.Write(before, 0, before.Length);
+
+                if (filePath != null)
                 {
-                    stream.Write(buffer, 0, bytesRead);
+                    byte[] buffer = new byte[4096];
+                    int bytesRead = 0;
+                    while ((bytesRead = fs.Read(buffer, 0, buffer.Length)) != 0)
+                    {
+                        stream.Write(buffer, 0, bytesRead);
+                    }
+
+                    fs.Close();
+                    stream.Write(bafter, 0, bafter.Length);
                 }
 
-                fs.Close();
-                stream.Write(bafter, 0, bafter.Length);
+                stream.Close();
             }
-
-            stream.Close();
 
             // A non-success HTTP status surfaces as a WebException here.
             HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse();

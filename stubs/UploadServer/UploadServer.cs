@@ -196,8 +196,9 @@ namespace UploadServer
                 if (headerEnd < 0) { break; }
                 string headers = Encoding.UTF8.GetString(body, start, headerEnd - start);
                 int next = IndexOf(body, delimiter, headerEnd);
-                // The last part may end without a closing delimiter.
-                int end = (next < 0 ? body.Length : next) - 2;
+                // A part ends only at a delimiter: one with none after it is incomplete and lost.
+                if (next < 0) { break; }
+                int end = next - 2;
                 var content = body.Skip(headerEnd + 4).Take(Math.Max(0, end - headerEnd - 4)).ToArray();
                 string name = Between(headers, "name=\"");
                 form[name] = headers.Contains("filename=\"") ? (object)content : Encoding.UTF8.GetString(content);
