@@ -45,7 +45,7 @@ public class Test
                         writerSh.WriteLine(@"cp /elvanix/test.ogg /elvanix/rec/rec_" + count.ToString("D5") + ".ogg");
 
                         // UploadFileをInsertするSQLを吐き出す
-                        writerSql.WriteLine("INSERT INTO `uploaded_files(user_id, filepath, filename, length, recorded, computer_user, called_id_name, called_id_number, account_name, status, chank_count, created, modified)` VALUES (" + userId + "," + shLine + "," + shLine + ",30880,5,'2012-12-02 02:49:14','user','8505','','6510@116613',0,2,'2012-12-02 02:49:36','2012-12-02 02:49:36')" + "copy test.wav rec_" + year + "-" + month.ToString("D2") + "-" + day.ToString("D2") + "-" + hour.ToString("D2")  + "-" + second.ToString("D2") + "-" + milliSecond.ToString("D2") + "-hoge-FONCallTo03-050000000-test.wav");
+                        writerSql.WriteLine("INSERT INTO `uploaded_files` (user_id, filepath, filename, filesize, length, recorded, computer_user, called_id_name, called_id_number, account_name, status, chank_count, created, modified) VALUES (" + userId + ",'/elvanix/rec/" + fileName + "','" + fileName + "',30880,5,'2012-12-02 02:49:14','user','8505','','6510@116613',0,2,'2012-12-02 02:49:36','2012-12-02 02:49:36');" + " -- copy test.wav rec_" + year + "-" + month.ToString("D2") + "-" + day.ToString("D2") + "-" + hour.ToString("D2")  + "-" + second.ToString("D2") + "-" + milliSecond.ToString("D2") + "-hoge-FONCallTo03-050000000-test.wav");
 
                         count++;
                     }
