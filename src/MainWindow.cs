@@ -622,13 +622,13 @@ namespace CloudRecorderClient
                 this.notifierIcon.Visible = true;
             }
             // Closing a visible window saves the current field values and hides it instead of
-            // closing, so the process stays alive in the tray. Only a close while hidden goes
-            // through.
+            // closing, so the process stays alive in the tray. Only a close while hidden, or one
+            // for a log-off or shutdown, goes through.
             if (this.Visible)
             {
                 this.setSettingValue();
                 Properties.Settings.Default.Save();
-                e.Cancel = true;
+                e.Cancel = e.CloseReason != CloseReason.WindowsShutDown;
                 this.Hide();
             }
         }
