@@ -71,18 +71,15 @@ namespace CloudRecorderClient
         public void Wait()
         {
             // bpsからByte数に変換して、アップロード済みのデータサイズから指定帯域で転送するのに必要な秒数を算出する。
-            var time1 = uploadedDataSize / (this.TargetBandwidth / 8);
+            var requiredSeconds = uploadedDataSize / (this.TargetBandwidth / 8);
 
             // 転送開始からの経過秒数。
             var traceSeconds = (DateTime.Now - beginAt).TotalSeconds;
 
-            // 現在使用中の帯域
-            var currentBandwidth = this.CurrentBandwidth;
-
             // 実際に転送開始してからかかった秒数から、指定帯域で転送するのに必要な秒数を引いて
             // 一定以上の余裕がある場合はスリープをかける。
 
-            var sleepTime = time1 - traceSeconds;
+            var sleepTime = requiredSeconds - traceSeconds;
 
             // 一定以上の余裕がある場合はスリープ
             if (sleepTime > 0)

@@ -189,9 +189,6 @@ namespace CloudRecorderClient
             tc.Start();
             var url = Properties.Settings.Default.UploadBaseUrl + "requestUpload" + urlSuffix;
 
-            // This value is never used below.
-            var now = DateTime.Now;
-
             var datas = new Dictionary<string, string>();
             datas.Add("username", username);
             datas.Add("password", password);
@@ -212,7 +209,7 @@ namespace CloudRecorderClient
             {
                 response = PostUploader.Upload(url, datas);
                 dynamic jsonObj = DynamicJson.Parse(response);
-                tc.EndAndLog($"RequestUploadFile");
+                tc.EndAndLog("RequestUploadFile");
 
                 if (jsonObj.result)
                     return new Tuple<bool, int>(jsonObj.result, int.Parse(jsonObj.id));

@@ -73,10 +73,9 @@ namespace CloudRecorderClient
 
         public static void Log(string message, System.Diagnostics.TraceEventType eventType)
         {
-            string si = DateTime.Now.ToString();
             // Each entry starts with the local time and a comma, matching the delimiter set in
             // Main.
-            My.Log.WriteEntry(si + "," + message, eventType);
+            My.Log.WriteEntry(DateTime.Now.ToString() + "," + message, eventType);
             My.Log.DefaultFileLogWriter.Flush();
         }
 
