@@ -132,8 +132,8 @@ namespace CloudRecorderClient
                                 continue;
                             }
                             
-                            var encodeResult = ConvertAndUpload(firstItem, metainfo, context);
-                            if (!encodeResult)
+                            var convertAndUploadResult = ConvertAndUpload(firstItem, metainfo, context);
+                            if (!convertAndUploadResult)
                             {
                                 firstItem.RetryTime += 1;
                                 // After three failed attempts the entry becomes MaxRetried and
@@ -271,32 +271,32 @@ namespace CloudRecorderClient
                 string _localCacheFolder = Application.LocalUserAppDataPath;
                 bool uploadSuccess = true;
 
-                int offset = 0;
+                int chankIndex = 0;
                 int remaining = fileData.Length;
                 while (remaining > 0)
                 {
                     int size = Math.Min(_chankSize, remaining);
                     byte[] chank = new byte[size];
-                    // offset counts chunks, not bytes, so the source position is offset *
-                    // _chankSize. Example: with a chunk size of 1000 and 2500 bytes, the chunks
-                    // are 1000, 1000 and 500 bytes, numbered 1, 2 and 3.
-                    Array.Copy(fileData, offset * _chankSize, chank, 0, size);
+                    // The source position is chankIndex * _chankSize. Example: with a chunk size of
+                    // 1000 and 2500 bytes, the chunks are 1000, 1000 and 500 bytes, numbered 1, 2
+                    // and 3.
+                    Array.Copy(fileData, chankIndex * _chankSize, chank, 0, size);
                     // Chunk file names carry a four-digit, 1-based index taken from the ogg name,
                     // so they differ between files and between chunks.
-                    var chankPath = string.Format("{0}\\{1}_{2:D4}.chank", _localCacheFolder, Path.GetFileName(oggFilePath), offset + 1);
+                    var chankPath = string.Format("{0}\\{1}_{2:D4}.chank", _localCacheFolder, Path.GetFileName(oggFilePath), chankIndex + 1);
                     File.WriteAllBytes(chankPath, chank);
                     tmpFiles.Add(chankPath);
 
-                    var transferResult = uploader.UploadChank(Settings.Default.UserID, Settings.Default.Password, fileId, chankPath, size, offset + 1, Settings.Default.UrlSuffix);
+                    var transferResult = uploader.UploadChank(Settings.Default.UserID, Settings.Default.Password, fileId, chankPath, size, chankIndex + 1, Settings.Default.UrlSuffix);
                     if (!transferResult)
                     {
                         entry.Status = ConvertQueueStatusEnum.ErrorUploadTransfer;
-                        Program.LogError(string.Format("チャンクアップロード失敗 : {0}の{1}番目のチャンクのアップロードに失敗", oggFilePath, offset + 1));
+                        Program.LogError(string.Format("チャンクアップロード失敗 : {0}の{1}番目のチャンクのアップロードに失敗", oggFilePath, chankIndex + 1));
                         uploadSuccess = false;
                         break;
                     }
 
-                    offset++;
+                    chankIndex++;
                     bandwidth.EndUploadChank(size);
                     bandwidth.Wait();
                     // Subtracting the full chunk size can take remaining below zero on the last
