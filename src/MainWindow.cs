@@ -665,10 +665,10 @@ namespace CloudRecorderClient
 
         private void accountTestButton_Click(object sender, EventArgs e)
         {
-            var lib = new FileUploader();
+            var uploader = new FileUploader();
             // Tests the text currently in the fields, not the saved settings. The URL suffix is
             // taken from the stored settings.
-            if (lib.CanLogin(userIdTextBox.Text, passwordTextBox.Text, Properties.Settings.Default.UrlSuffix))
+            if (uploader.CanLogin(userIdTextBox.Text, passwordTextBox.Text, Properties.Settings.Default.UrlSuffix))
             {
                 MessageBox.Show("ログイン成功");
             }
@@ -824,20 +824,20 @@ namespace CloudRecorderClient
                         var recInfo = new RecordFileMetaInfo(filePath);
                         if (recInfo.IsValidWaveFile(filePath))
                         {
-                            ConvertQueueEntry queue = new ConvertQueueEntry();
-                            queue.FilePath = filePath;
-                            queue.FileName = Path.GetFileName(filePath);
-                            queue.Status = ConvertQueueStatusEnum.Found;
-                            queue.Found = DateTime.Now;
-                            queue.CallerIdName = recInfo.CallerIdName;
-                            queue.CallerIdNumber = recInfo.CallerIdNumber;
-                            queue.AccountName = recInfo.AccountName;
-                            queue.ComputerUser = recInfo.ComputerUser;
-                            queue.Length = recInfo.Length;
-                            queue.Recorded = recInfo.Recorded;
-                            queue.RetryTime = 0;
-                            queue.UploadedFileId = null;
-                            mng.ConvertQueueEntries.Add(queue);
+                            ConvertQueueEntry entry = new ConvertQueueEntry();
+                            entry.FilePath = filePath;
+                            entry.FileName = Path.GetFileName(filePath);
+                            entry.Status = ConvertQueueStatusEnum.Found;
+                            entry.Found = DateTime.Now;
+                            entry.CallerIdName = recInfo.CallerIdName;
+                            entry.CallerIdNumber = recInfo.CallerIdNumber;
+                            entry.AccountName = recInfo.AccountName;
+                            entry.ComputerUser = recInfo.ComputerUser;
+                            entry.Length = recInfo.Length;
+                            entry.Recorded = recInfo.Recorded;
+                            entry.RetryTime = 0;
+                            entry.UploadedFileId = null;
+                            mng.ConvertQueueEntries.Add(entry);
 
                             // Saves when count is 0, 100, 200 and so on, before the increment. The
                             // first valid file is saved alone, and then every hundredth entry

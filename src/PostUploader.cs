@@ -88,9 +88,9 @@ namespace CloudRecorderClient
 
             // A non-success HTTP status surfaces as a WebException here.
             HttpWebResponse httpWebResponse = (HttpWebResponse)request.GetResponse();
-            Stream stream2 = httpWebResponse.GetResponseStream();
+            Stream responseStream = httpWebResponse.GetResponseStream();
             string resfromserver;
-            using (StreamReader streamReader = new StreamReader(stream2, encoding))
+            using (StreamReader streamReader = new StreamReader(responseStream, encoding))
             {
                 resfromserver = streamReader.ReadToEnd();
             }
