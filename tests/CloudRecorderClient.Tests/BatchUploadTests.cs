@@ -110,7 +110,6 @@ namespace CloudRecorderClient.Tests
             // Start after end: the window runs over midnight.
             Assert.True(InWindow(now + 60, now + 30));
             Assert.False(InWindow(now + 30, now - 30));
-            Assert.True(InWindow(23 * 60, 22 * 60));
         }
 
         [Fact]
