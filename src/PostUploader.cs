@@ -79,11 +79,8 @@ namespace CloudRecorderClient
                         stream.Write(buffer, 0, bytesRead);
                     }
 
-                    fs.Close();
                     stream.Write(bafter, 0, bafter.Length);
                 }
-
-                stream.Close();
             }
 
             // A non-success HTTP status surfaces as a WebException here.
